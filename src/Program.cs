@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using nsjsdotnet;
+using nsjsdotnet.Core;
+
+
+namespace TALDEREN.VM
+{
+    /// <summary>
+    /// NSJS入口程序
+    /// </summary>
+    public class Program
+    {
+        public static nsjsdotnet.NSJSValue eval(nsjsdotnet.NSJSVirtualMachine machine,string shellcode, out nsjsdotnet.NSJSException exception)
+        {
+            var global = machine.Global;
+            // Calls the script's own global eval, so input runs like typed script rather than
+            // through machine.Eval.
+            var function = (nsjsdotnet.NSJSFunction)global.Get("eval");
+            return function.Call(new[] { shellcode }, out exception);
+        }
+
+        [MTAThread]
+        static void Main(string[] args)
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+
+            var path = args.Length > 0 ? args[0] : null;
+            // File.Exists returns false for a null path, so running without arguments exits
+            // quietly here.
+            if (!File.Exists(path)) return; //如果指定脚本不存在,则不执行
+            NSJSMemoryManagement.IdleValueCapacity = 10000;
+            var machine = new NSJSVirtualMachine();
+            machine.Run(new FileInfo(path));
+            // The cache functions are set on the global object inside Join, after the startup
+            // script has run, so that script cannot call them itself.
+            machine.Join((sender, e) => {
+                PinnedCached("SaveCached",machine);
+                PinnedGetCached("GetCached", machine);
+            });
+
+            while (true)
+            {
+                //显示d8提示符
+                Console.Write("d8>");
+                //读取用户输入
+                var shellcode = Console.ReadLine();
+                machine.Join((e, k) =>
+                {
+                    NSJSValue ret= eval(machine, shellcode, out var exception1);
+                    if (exception1 != null) exception1.PrintStackTrace();
+                });
+            }
+        }
+
+        private static void PinnedCached(string methodname,NSJSVirtualMachine machine)
+        {
+            NSJSObject value = machine.Global;
+            // The delegate is pinned so it is not garbage collected while script still holds the
+            // function.
+            NSJSFunctionCallback2 myfun = NSJSPinnedCollection.Pinned(new NSJSFunctionCallback2(IntenralJavaScriptInvoke));
+            value.Set(methodname, myfun);
+        }
+
+        private static void IntenralJavaScriptInvoke(NSJSFunctionCallbackInfo info)
+        {
+            string[] strings = new string[info.Length];
+            for (int i = 0; i < strings.Length; i++)
+            {
+                strings[i] = ValueAuxiliary.ToString(info[i]);
+            }
+            // Reads the first two arguments without a count check, so a call with fewer than two
+            // arguments throws an index error here.
+            string key = strings[0];
+            string data = strings[1];
+            bool SUCCESS= MemeryCached.CachedInfo(key, data);
+            info.SetReturnValue(SUCCESS);
+        }
+
+        private static void PinnedGetCached(string methodname, NSJSVirtualMachine machine)
+        {
+            NSJSObject value = machine.Global;
+            NSJSFunctionCallback2 myfun = NSJSPinnedCollection.Pinned(new NSJSFunctionCallback2(IntenralJavaScriptInvokeGetCached));
+            value.Set(methodname, myfun);
+        }
+
+        private static void IntenralJavaScriptInvokeGetCached(NSJSFunctionCallbackInfo info)
+        {
+            string[] strings = new string[info.Length];
+            for (int i = 0; i < strings.Length; i++)
+            {
+                strings[i] = ValueAuxiliary.ToString(info[i]);
+            }
+            // Any argument after the first is converted but not used.
+            string key = strings[0];
+            info.SetReturnValue(MemeryCached.GetCachedInfo(key));
+        }
+    }
+}
