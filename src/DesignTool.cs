@@ -7,8 +7,8 @@ using System.Linq;
 namespace TALDEREN.VM
 {
     /// <summary>
-    /// Runs a script file, then loops forever reading console lines and evaluating each one on the
-    /// engine's thread; never returns once started.
+    /// Runs a script file, then reads console lines until input ends, evaluating each one on the
+    /// engine's thread.
     /// </summary>
     public class DesignTool
     {
@@ -27,6 +27,7 @@ namespace TALDEREN.VM
                 Console.Write("d8>");
                 //读取用户输入
                 var shellcode = Console.ReadLine();
+                if (shellcode == null) break;
                 // Each line is evaluated inside Join so it runs on the engine's own thread, not
                 // the console thread.
                 machine.Join((e, k) =>

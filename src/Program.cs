@@ -47,6 +47,7 @@ namespace TALDEREN.VM
                 Console.Write("d8>");
                 //读取用户输入
                 var shellcode = Console.ReadLine();
+                if (shellcode == null) break;
                 machine.Join((e, k) =>
                 {
                     NSJSValue ret= eval(machine, shellcode, out var exception1);
@@ -71,11 +72,10 @@ namespace TALDEREN.VM
             {
                 strings[i] = ValueAuxiliary.ToString(info[i]);
             }
-            // Reads the first two arguments without a count check, so a call with fewer than two
-            // arguments throws an index error here.
-            string key = strings[0];
-            string data = strings[1];
-            bool SUCCESS= MemeryCached.CachedInfo(key, data);
+            // A missing argument reads as undefined (null); without a key nothing is saved.
+            string key = strings.Length > 0 ? strings[0] : null;
+            string data = strings.Length > 1 ? strings[1] : null;
+            bool SUCCESS= key != null && MemeryCached.CachedInfo(key, data);
             info.SetReturnValue(SUCCESS);
         }
 
@@ -94,8 +94,8 @@ namespace TALDEREN.VM
                 strings[i] = ValueAuxiliary.ToString(info[i]);
             }
             // Any argument after the first is converted but not used.
-            string key = strings[0];
-            info.SetReturnValue(MemeryCached.GetCachedInfo(key));
+            string key = strings.Length > 0 ? strings[0] : null;
+            info.SetReturnValue(key == null ? null : MemeryCached.GetCachedInfo(key));
         }
     }
 }

@@ -46,11 +46,11 @@ public class ShellTests
             "var v = twice(21)",
             "throw 'got ' + SaveCached('k', 1) + SaveCached('k', 2) + ' ' + GetCached('k') + ' ' + GetCached('x')",
             "nosuch",
-            "SaveCached('one')",
+            "throw 'short ' + SaveCached('one') + ' ' + SaveCached() + ' ' + GetCached()",
             "throw 'after ' + v");
         Assert.Contains("got truetrue 2 null", output);
         Assert.Contains("ReferenceError: nosuch is not defined", output);
-        Assert.Contains("IndexOutOfRangeException", output);
+        Assert.Contains("short true false null", output);
         Assert.Contains("after 42", output);
     }
 
