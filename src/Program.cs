@@ -37,7 +37,7 @@ namespace TALDEREN.VM
             // The cache functions are set on the global object inside Join, after the startup
             // script has run, so that script cannot call them itself.
             machine.Join((sender, e) => {
-                PinnedCached("SaveCached",machine);
+                PinnedSaveCached("SaveCached",machine);
                 PinnedGetCached("GetCached", machine);
             });
 
@@ -56,16 +56,16 @@ namespace TALDEREN.VM
             }
         }
 
-        private static void PinnedCached(string methodname,NSJSVirtualMachine machine)
+        private static void PinnedSaveCached(string methodname,NSJSVirtualMachine machine)
         {
             NSJSObject value = machine.Global;
             // The delegate is pinned so it is not garbage collected while script still holds the
             // function.
-            NSJSFunctionCallback2 myfun = NSJSPinnedCollection.Pinned(new NSJSFunctionCallback2(IntenralJavaScriptInvoke));
+            NSJSFunctionCallback2 myfun = NSJSPinnedCollection.Pinned(new NSJSFunctionCallback2(InternalJavaScriptInvokeSaveCached));
             value.Set(methodname, myfun);
         }
 
-        private static void IntenralJavaScriptInvoke(NSJSFunctionCallbackInfo info)
+        private static void InternalJavaScriptInvokeSaveCached(NSJSFunctionCallbackInfo info)
         {
             string[] strings = new string[info.Length];
             for (int i = 0; i < strings.Length; i++)
@@ -82,11 +82,11 @@ namespace TALDEREN.VM
         private static void PinnedGetCached(string methodname, NSJSVirtualMachine machine)
         {
             NSJSObject value = machine.Global;
-            NSJSFunctionCallback2 myfun = NSJSPinnedCollection.Pinned(new NSJSFunctionCallback2(IntenralJavaScriptInvokeGetCached));
+            NSJSFunctionCallback2 myfun = NSJSPinnedCollection.Pinned(new NSJSFunctionCallback2(InternalJavaScriptInvokeGetCached));
             value.Set(methodname, myfun);
         }
 
-        private static void IntenralJavaScriptInvokeGetCached(NSJSFunctionCallbackInfo info)
+        private static void InternalJavaScriptInvokeGetCached(NSJSFunctionCallbackInfo info)
         {
             string[] strings = new string[info.Length];
             for (int i = 0; i < strings.Length; i++)
