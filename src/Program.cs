@@ -50,7 +50,7 @@ namespace TALDEREN.VM
                 if (shellcode == null) break;
                 machine.Join((e, k) =>
                 {
-                    NSJSValue ret= eval(machine, shellcode, out var exception1);
+                    eval(machine, shellcode, out var exception1);
                     if (exception1 != null) exception1.PrintStackTrace();
                 });
             }
@@ -75,8 +75,7 @@ namespace TALDEREN.VM
             // A missing argument reads as undefined (null); without a key nothing is saved.
             string key = strings.Length > 0 ? strings[0] : null;
             string data = strings.Length > 1 ? strings[1] : null;
-            bool SUCCESS= key != null && MemeryCached.CachedInfo(key, data);
-            info.SetReturnValue(SUCCESS);
+            info.SetReturnValue(key != null && MemeryCached.CachedInfo(key, data));
         }
 
         private static void PinnedGetCached(string methodname, NSJSVirtualMachine machine)
