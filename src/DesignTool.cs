@@ -33,7 +33,7 @@ namespace TALDEREN.VM
                 machine.Join((e, k) =>
                 {
                     NSJSException exception1;
-                   machine.Eval(shellcode, out exception1);
+                    machine.Eval(shellcode, out exception1);
                     if (exception1 != null) exception1.PrintStackTrace();
                 });
             }

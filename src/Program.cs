@@ -12,12 +12,11 @@ namespace TALDEREN.VM
     /// </summary>
     public class Program
     {
-        public static nsjsdotnet.NSJSValue eval(nsjsdotnet.NSJSVirtualMachine machine,string shellcode, out nsjsdotnet.NSJSException exception)
+        public static NSJSValue eval(NSJSVirtualMachine machine,string shellcode, out NSJSException exception)
         {
-            var global = machine.Global;
             // Calls the script's own global eval, so input runs like typed script rather than
             // through machine.Eval.
-            var function = (nsjsdotnet.NSJSFunction)global.Get("eval");
+            var function = (NSJSFunction)machine.Global.Get("eval");
             return function.Call(new[] { shellcode }, out exception);
         }
 
